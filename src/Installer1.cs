@@ -52,11 +52,11 @@ namespace runJalvemexUSBInstaller
                     string[] filenameArray = Directory.GetFiles(assemblyFolder);
                     foreach (string filename in filenameArray)
                     {
-                        if (filename.ToString().Equals(assemblyFolder + "\\DotRas.DLL", StringComparison.OrdinalIgnoreCase))
+                        if (filename.ToString().Equals(Path.Combine(assemblyFolder, "DotRas.DLL"), StringComparison.OrdinalIgnoreCase))
                         {
                             SafeDeleteFile(filename);
-                            File.Copy(assemblyFolder + "\\Temporary\\DotRas.dll", assemblyFolder + "\\DotRas.dll");
-                            SafeDeleteDirectory(assemblyFolder + "\\Temporary");
+                            File.Copy(Path.Combine(assemblyFolder, "Temporary", "DotRas.dll"), Path.Combine(assemblyFolder, "DotRas.dll"));
+                            SafeDeleteDirectory(Path.Combine(assemblyFolder, "Temporary"));
                         }
                     }
                 }
