@@ -20,6 +20,7 @@ public class Installer1Tests
     static void Stage(params string[] archs)
     {
         Directory.CreateDirectory("/temp");
+        if (Directory.Exists("c:\\temp")) Directory.Delete("c:\\temp");
         foreach (string arch in new[] { "x86", "x64" })
             foreach (string place in Places(arch))
             {
@@ -86,7 +87,6 @@ public class Installer1Tests
     public void AFailureToMakeTheFolderIsShownAndTheChecksGoOn()
     {
         Stage();
-        if (Directory.Exists("c:\\temp")) Directory.Delete("c:\\temp", true);
         File.WriteAllText("c:\\temp", "");
         try
         {
