@@ -108,5 +108,7 @@ public class Installer1Tests
         new Installer1().Install(new Hashtable());
         Assert.Equal("new", File.ReadAllText(Path.Combine(folder, "DotRas.dll")));
         Assert.False(Directory.Exists(Path.Combine(folder, "Temporary")));
+        new Installer1().Install(new Hashtable());
+        Assert.Equal("new", File.ReadAllText(Path.Combine(folder, "DotRas.dll")));
     }
 }
