@@ -52,7 +52,7 @@ namespace runJalvemexUSBInstaller
                     string[] filenameArray = Directory.GetFiles(assemblyFolder);
                     foreach (string filename in filenameArray)
                     {
-                        if (filename.ToString().Equals(Path.Combine(assemblyFolder, "DotRas.DLL"), StringComparison.OrdinalIgnoreCase) && File.Exists(Path.Combine(assemblyFolder, "Temporary", "DotRas.dll")))
+                        if (filename.Equals(Path.Combine(assemblyFolder, "DotRas.DLL"), StringComparison.OrdinalIgnoreCase) && File.Exists(Path.Combine(assemblyFolder, "Temporary", "DotRas.dll")))
                         {
                             SafeDeleteFile(filename);
                             File.Copy(Path.Combine(assemblyFolder, "Temporary", "DotRas.dll"), Path.Combine(assemblyFolder, "DotRas.dll"));
