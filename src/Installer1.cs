@@ -69,11 +69,11 @@ namespace runJalvemexUSBInstaller
         /// Delete a file on local disk
         /// </summary>
         /// <param name="file">Pathname to the file to delete</param>
-        private static void SafeDeleteFile ( string @file )
+        private static void SafeDeleteFile ( string file )
         {
             try
             {
-                File.Delete(@file);
+                File.Delete(file);
             }
             catch
             {
